@@ -18,8 +18,8 @@ namespace Service
             // Create the TCP listener
             TcpListener listener = new TcpListener(endpoint);
 
-            // Any exception, including one from a client's stream, ends the whole service because
-            // the catch sits outside the accept loop.
+            // An exception from the listener ends the whole service; one from a client's stream
+            // ends that client only.
             try
             {
                 // Start the listener
@@ -42,30 +42,37 @@ namespace Service
 
                     // Clients are served one at a time, and the next AcceptTcpClient waits until
                     // this loop ends.
-                    while (true)
+                    try
                     {
-                        // Send Hello to client
-                        stream.Write(bytesToClient, 0, bytesToClient.Length);
-
-                        // Read the client response
-                        int read = stream.Read(bytesFromClient, 0, bytesFromClient.Length);
-                        // Read returns 0 only once the client has closed its side, so this client
-                        // is dropped.
-                        if (read == 0)
-                            break;
-
-                        // Decode it's answer
-                        string answer = Encoding.UTF8.GetString(bytesFromClient, 0, read).Trim();
-                        // The match is exact and case-sensitive after trimming whitespace such as
-                        // the trailing newline; any other answer resends the greeting.
-                        if (answer == "PASSWORD_PLACEHOLDER")
+                        while (true)
                         {
-                            // This overwrites the greeting bytes, but the loop exits right after
-                            // and the greeting is rebuilt for the next client.
-                            bytesToClient = Encoding.UTF8.GetBytes("Good job ! Here's your flag : FLAG_PLACEHOLDER");
+                            // Send Hello to client
                             stream.Write(bytesToClient, 0, bytesToClient.Length);
-                            break;
+
+                            // Read the client response
+                            int read = stream.Read(bytesFromClient, 0, bytesFromClient.Length);
+                            // Read returns 0 only once the client has closed its side, so this client
+                            // is dropped.
+                            if (read == 0)
+                                break;
+
+                            // Decode it's answer
+                            string answer = Encoding.UTF8.GetString(bytesFromClient, 0, read).Trim();
+                            // The match is exact and case-sensitive after trimming whitespace such as
+                            // the trailing newline; any other answer resends the greeting.
+                            if (answer == "PASSWORD_PLACEHOLDER")
+                            {
+                                // This overwrites the greeting bytes, but the loop exits right after
+                                // and the greeting is rebuilt for the next client.
+                                bytesToClient = Encoding.UTF8.GetBytes("Good job ! Here's your flag : FLAG_PLACEHOLDER");
+                                stream.Write(bytesToClient, 0, bytesToClient.Length);
+                                break;
+                            }
                         }
+                    }
+                    catch
+                    {
+                        // A broken connection drops this client
                     }
 
                     client.Close();
