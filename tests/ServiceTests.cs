@@ -55,5 +55,18 @@ namespace Service
             Assert.Equal("Good job ! Here's your flag : FLAG_PLACEHOLDER", reader.ReadLine());
             Assert.Null(reader.ReadLine());
         }
+
+        [Fact]
+        public void ResetClientLeavesServiceRunning()
+        {
+            // A client reads the greeting, then resets its connection
+            TcpClient reset = Connect();
+            Assert.Equal(Greeting, new StreamReader(reset.GetStream()).ReadLine());
+            reset.Client.Close(0);
+
+            // The next client is still greeted
+            using TcpClient next = Connect();
+            Assert.Equal(Greeting, new StreamReader(next.GetStream()).ReadLine());
+        }
     }
 }
