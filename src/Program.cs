@@ -78,8 +78,11 @@ namespace Service
                     client.Close();
                 }
             }
-            catch
+            catch (Exception e)
             {
+                // A listener that fails, such as on a port already in use, ends the service with an error
+                Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
 
             finally
