@@ -24,7 +24,7 @@ namespace Service
             {
                 // Start the listener
                 listener.Start();
-                Console.WriteLine("Started listener on port " + port.ToString());
+                Console.WriteLine("Started listener on port " + port);
 
                 while (true)
                 {
